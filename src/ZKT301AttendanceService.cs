@@ -359,10 +359,181 @@ namespace VelraTro.Security.Hardware.ZKT
             return result;
         }
 
+        /// <summary>
+        /// Real-time events (table rtlog): each event that names a person is written as a Real
+        /// attendance record. Returns how many were written.
+        /// </summary>
+        public async Task<int> WriteEventAsync(string sn, List<EventItem> events, CancellationToken cancellationToken = default)
+        {
+            int result = 0;
+            if (events.HasVal())
+            {
+                foreach (EventItem item in events)
+                {
+                    // Events with no person, such as door alarms, carry pin 0 or none.
+                    if (item.Pin.IsEmpty() || item.Pin.Trim() == "0") { continue; }
+
+                    if (await WriteAttendanceAsync(sn, item.Pin, item.Time, item.InOutstatus, item.VerifyType, cancellationToken))
+                    { result++; }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Transactions the device sends back for a transaction query: each with a pin above 0 is
+        /// written as a Real attendance record. Returns how many were written.
+        /// </summary>
+        public async Task<int> QueryAttLogAsync(string sn, List<TransactionItem> items, CancellationToken cancellationToken = default)
+        {
+            int result = 0;
+            if (items.HasVal())
+            {
+                foreach (TransactionItem item in items)
+                {
+                    if (item.Pin <= 0) { continue; }
+
+                    if (await WriteAttendanceAsync(sn, item.Pin.ToString(), item.Time, item.InOutstatus, item.VerifyType, cancellationToken))
+                    { result++; }
+                }
+            }
+            return result;
+        }
+
         #region Private Methods
         private long GenerateId()
         {
             return SnowflakeHelper.GetId();
+        }
+
+        private Task<bool> WriteAttendanceAsync(string sn, string pin, DateTime time, int status, int verify, CancellationToken cancellationToken)
+        {
+            return _handle.WriteAsync(new AttendanceItem
+            {
+                EmployeePin = pin,
+                Status = status,
+                Verify = verify,
+                Sn = sn,
+                Time = time,
+                RecordTime = time,
+                Type = AttendanceItemType.Real,
+            }, cancellationToken);
+        }
+
+        /// <summary>
+        /// EmployeePin, when present, is sent to the device instead of the numeric Pin.
+        /// </summary>
+        private static string GetDevicePin(long pin, string employeePin)
+        {
+            return employeePin.HasVal() ? employeePin : pin.ToString();
+        }
+
+        private Task<CommandItem> AddOrUpdatePersonAsync(Employees item)
+        {
+            DeviceSupportDataType dataType = DeviceSupportDataType.Person;
+            if (!DeviceModel.SupportDataType.Contains(dataType))
+            { return Task.FromResult((CommandItem)null); }
+
+            string tableName = "user";
+            CommandItem result = new Command<UserCommand>
+            {
+                CmdId = GenerateId(),
+                Type = CommandType.Update,
+                DataRecord = new UserCommand
+                {
+                    Pin = GetDevicePin(item.Pin, item.EmployeePin),
+                    Name = item.Name,
+                    CardNo = item.CardNo,
+                    Password = item.Password,
+                }
+            }.ToCommandItem(DeviceModel, dataType, item.Pin, tableName, "更新或新增设备上的员工信息", string.Empty, string.Empty);
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// Sends the newest fingerprint template.
+        /// </summary>
+        private Task<CommandItem> AddOrUpdatePersonTemplateAsync(Employees item)
+        {
+            DeviceSupportDataType dataType = DeviceSupportDataType.Person;
+            if (!DeviceModel.SupportDataType.Contains(dataType))
+            { return Task.FromResult((CommandItem)null); }
+
+            string tableName = "templatev10";
+            EmployeeFingerPrint fingerPrint = item.FingerPrints.OrderByDescending(x => x.LastModifyTime).First();
+            CommandItem result = new Command<DictionaryCommand>
+            {
+                CmdId = GenerateId(),
+                Type = CommandType.Update,
+                DataRecord = new DictionaryCommand
+                {
+                    { "Table", tableName },
+                    { "Pin", GetDevicePin(item.Pin, item.EmployeePin) },
+                    { "FingerID", fingerPrint.FingerID },
+                    { "Valid", 1 },
+                    { "Template", fingerPrint.Template }
+                }
+            }.ToCommandItem(DeviceModel, dataType, item.Pin, tableName, "更新或新增设备上的员工指纹信息", string.Empty, string.Empty);
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// Sends the newest face photo. Its PIN is numeric, so an EmployeePin that is not a number
+        /// leaves the numeric Pin in place.
+        /// </summary>
+        private Task<CommandItem> AddOrUpdateFaceAsync(Employees item)
+        {
+            DeviceSupportDataType dataType = DeviceSupportDataType.Person;
+            if (!DeviceModel.SupportDataType.Contains(dataType))
+            { return Task.FromResult((CommandItem)null); }
+
+            string tableName = "BIOPHOTO";
+            long pin = item.EmployeePin.ToLong();
+            EmployeeFace face = item.Faces.OrderByDescending(x => x.LastModifyTime).First();
+            CommandItem result = new Command<FaceCommand>
+            {
+                CmdId = GenerateId(),
+                Type = CommandType.Update,
+                DataRecord = new FaceCommand
+                {
+                    Pin = pin > 0 ? pin : item.Pin,
+                    Valid = 1,
+                    Template = face.Template,
+                }
+            }.ToCommandItem(DeviceModel, dataType, item.Pin, tableName, "更新或新增设备上的员工人脸信息", string.Empty, string.Empty);
+            return Task.FromResult(result);
+        }
+
+        private Task<CommandItem> QueryPersonTemplateAsync(QueryEmployeeInfo query)
+        {
+            return QueryByPinAsync("templatev10", query, "查询设备上的员工指纹信息");
+        }
+
+        private Task<CommandItem> QueryFaceAsync(QueryEmployeeInfo query)
+        {
+            return QueryByPinAsync("biophoto", query, "查询设备上的员工人脸信息");
+        }
+
+        /// <summary>
+        /// Queries one person's rows of a table, filtered by Pin.
+        /// </summary>
+        private Task<CommandItem> QueryByPinAsync(string tableName, QueryEmployeeInfo query, string description)
+        {
+            DeviceSupportDataType dataType = DeviceSupportDataType.Person;
+            if (!DeviceModel.SupportDataType.Contains(dataType))
+            { return Task.FromResult((CommandItem)null); }
+
+            CommandItem result = new Command<QueryCommand>
+            {
+                CmdId = GenerateId(),
+                Type = CommandType.Query,
+                DataRecord = new QueryCommand
+                {
+                    Table = tableName,
+                    Filters = new Dictionary<string, object> { { "Pin", GetDevicePin(query.Pin, query.EmployeePin) } }
+                }
+            }.ToCommandItem(DeviceModel, dataType, query.Pin, tableName, description, string.Empty, string.Empty);
+            return Task.FromResult(result);
         }
 
         /// <summary>
