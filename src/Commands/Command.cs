@@ -16,7 +16,7 @@ namespace VelraTro.Security.Hardware.ZKT.Commands
         /// after the "C:{CmdId}:" prefix, so for CmdId 12 the five characters "C:12:" are removed
         /// first.
         /// </summary>
-        public virtual CommandItem ToCommandItem(DeviceModel model, DeviceSupportDataType dataType, long pin, string table, string description, string filePath, string md5)
+        public virtual CommandItem ToCommandItem(DeviceModel model, DeviceSupportDataType dataType, long pin, string table, string description, string filePath = null, string md5 = null)
         {
             return new CommandItem
             {

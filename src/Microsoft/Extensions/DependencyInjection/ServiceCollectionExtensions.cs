@@ -30,5 +30,30 @@ namespace Microsoft.Extensions.DependencyInjection
         private static IEnumerable<Type> ThisTypes() => from t in ThisAssembly.ExportedTypes
                                                         where t.IsClass && !t.IsAbstract && t.Implemented<IDependency>()
                                                         select t;
+
+        /// <summary>
+        /// Registers the terminal services so that GetHardwareService can create them, every other
+        /// dependency as itself and as each interface it implements, and the model binder factory.
+        /// </summary>
+        public static IServiceCollection AddZKT(this IServiceCollection services)
+        {
+            foreach (var type in ThisTypes())
+            {
+                if (HardwareServiceType.IsAssignableFrom(type))
+                {
+                    services.AddHardwareService(type);
+                    continue;
+                }
+
+                services.AddTransient(type);
+                foreach (var serviceType in type.GetInterfaces())
+                {
+                    services.AddTransient(serviceType, type);
+                }
+            }
+
+            services.AddTransient<VelraTro.Security.Hardware.ZKT.Abstractions.IModelBinderFactory, VelraTro.Security.Hardware.ZKT.ModelBinderFactory>();
+            return services;
+        }
     }
 }
