@@ -65,7 +65,8 @@ namespace VelraTro.Security.Hardware.ZKT
                         }
                         else
                         {
-                            var obj = itemType.GetOrCreateInstance(item.Trim(), '\t');
+                            // Only the end is trimmed, so a blank first field keeps its position.
+                            var obj = itemType.GetOrCreateInstance(item.TrimEnd(), '\t');
                             if (obj != null)
                             {
                                 list ??= Activator.CreateInstance(type);
