@@ -191,11 +191,7 @@ namespace VelraTro.Security.Hardware.ZKT.Commands
         [Column("ThuTime1", Order = 13)]
         public Int32 ThuTime1 { get; set; } = 2359;
 
-        /// <summary>
-        /// Fields are sorted by Order, so this column comes out beside SunTime2 instead of after
-        /// ThuTime1.
-        /// </summary>
-        [Column("ThuTime2", Order = 2)]
+        [Column("ThuTime2", Order = 14)]
         public Int32 ThuTime2 { get; set; }
 
         [Column("ThuTime3", Order = 14)]
