@@ -181,9 +181,7 @@ namespace VelraTro.Security.Hardware.ZKT
                 return null;
             }
 
-            // The scene here is "BlackList" even though this command deletes from the white list,
-            // so records made with this scene are grouped with black-list commands.
-            string scene = "BlackList";
+            string scene = "WhiteList";
             Command<DeleteCarWhiteListCommand> model = new Command<DeleteCarWhiteListCommand>
             {
                 CmdId = VelraTro.Model.SnowflakeHelper.GetId(),
