@@ -27,6 +27,7 @@ namespace VelraTro.Security.Hardware.ZKT.Tests
 
             Assert.Contains("\nOPERLOGStamp=86401\n", text);
             Assert.Contains($"\nTimeZone={(int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalHours}\n", text);
+            Assert.Contains("\nTransTimes=00:00;14:00\n", text);
         }
 
         [Fact]

@@ -92,9 +92,8 @@ namespace VelraTro.Security.Hardware.ZKT.Models
 
             sb.AppendFormat($"Delay={Delay}\n");
 
-            // TransTimes is joined with ':' here, unlike the ';' of the 3.0.1 settings.
             if (null != TransTimes && 0 != TransTimes.Length)
-                sb.AppendFormat($"TransTimes={string.Join(":", TransTimes)}\n");
+                sb.AppendFormat($"TransTimes={string.Join(";", TransTimes)}\n");
 
             sb.AppendFormat($"TransInterval={TransInterval}\n");
 
