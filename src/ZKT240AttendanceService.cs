@@ -81,9 +81,9 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             const DeviceSupportDataType type = DeviceSupportDataType.Employee;
 
-            // When the device model does not list employee data, this returns null directly, not a
-            // completed task holding null.
-            if (!DeviceModel.SupportDataType.Contains(type)) { return null; }
+            // When the device model does not list employee data, this returns a completed task
+            // holding null.
+            if (!DeviceModel.SupportDataType.Contains(type)) { return Task.FromResult<CommandItem>(null); }
 
             if (query.HasVal())
             {
@@ -112,7 +112,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             const DeviceSupportDataType type = DeviceSupportDataType.Employee;
 
-            if (!DeviceModel.SupportDataType.Contains(type)) { return null; }
+            if (!DeviceModel.SupportDataType.Contains(type)) { return Task.FromResult<CommandItem>(null); }
 
             // Both ends of the range must have values. Otherwise no query is queued and the task
             // holds null.
@@ -135,7 +135,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             const DeviceSupportDataType type = DeviceSupportDataType.Employee;
 
-            if (!DeviceModel.SupportDataType.Contains(type)) { return null; }
+            if (!DeviceModel.SupportDataType.Contains(type)) { return Task.FromResult<CommandItem>(null); }
 
             if (!(range is null) && range.Min.HasVal() && range.Max.HasVal())
             {
@@ -154,9 +154,9 @@ namespace VelraTro.Security.Hardware.ZKT
 
         public override Task<CommandItem> AddOrUpdateUserAsync(EmployeePhotoInfo item, CancellationToken cancellationToken = default)
         {
-            const DeviceSupportDataType type = DeviceSupportDataType.Finger;
+            const DeviceSupportDataType type = DeviceSupportDataType.Employee;
 
-            if (!DeviceModel.SupportDataType.Contains(type)) { return null; }
+            if (!DeviceModel.SupportDataType.Contains(type)) { return Task.FromResult<CommandItem>(null); }
 
             // A photo command is built only for a positive pin that has a photo path. Any other
             // input yields a completed task holding null.
@@ -186,9 +186,9 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             const DeviceSupportDataType type = DeviceSupportDataType.IdCard;
 
-            if (!DeviceModel.SupportDataType.Contains(type)) { return null; }
+            if (!DeviceModel.SupportDataType.Contains(type)) { return Task.FromResult<CommandItem>(null); }
 
-            if (item.HasVal() && item.Pin > 0 && item.IDCardType == item.IDCardType && !string.IsNullOrWhiteSpace(item.IDCard))
+            if (item.HasVal() && item.Pin > 0 && item.IDCardType == IDCardType.IdCard && !string.IsNullOrWhiteSpace(item.IDCard))
             {
                 const string tableName = "IDCARD";
 
@@ -225,7 +225,7 @@ namespace VelraTro.Security.Hardware.ZKT
             // biometric kind is gated by its own device capability.
             var type = item.Type.ToSupportDataType();
 
-            if (!DeviceModel.SupportDataType.Contains(type)) { return null; }
+            if (!DeviceModel.SupportDataType.Contains(type)) { return Task.FromResult<CommandItem>(null); }
 
             if (item.HasVal() && item.Pin > 0 && item.FilePath.HasVal())
             {

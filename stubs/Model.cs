@@ -59,6 +59,15 @@ namespace VelraTro.Security.Model
         Photo,
     }
 
+    /// <summary>
+    /// The kind of identity document on an employee; the IDCARD table holds the identity card.
+    /// </summary>
+    public enum IDCardType
+    {
+        IdCard,
+        Passport,
+    }
+
     public enum RemoteControlCommandType
     {
         OpenGate,
@@ -191,7 +200,7 @@ namespace VelraTro.Security.Model
 
         public string EmployeePin { get; set; }
 
-        public int IDCardType { get; set; }
+        public IDCardType IDCardType { get; set; }
 
         public string IDCard { get; set; }
 

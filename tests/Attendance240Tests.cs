@@ -111,7 +111,10 @@ namespace VelraTro.Security.Hardware.ZKT.Tests
                 "DATA UPDATE BIOPHOTO Type=2\tFormat=0\tSize=3\tContent={FileBase64}\tPIN=A1",
                 "DATA DELETE USERINFO PIN=A1",
             }, items.Select(i => i.Command.Substring($"C:{i.Id}:".Length)));
-            Assert.Null(service.AddOrUpdateUserAsync(new EmployeeBioInfo { Pin = 1, Type = BiometricType.FingerVein, FilePath = "1.jpg" }));
+            Assert.Null(await service.AddOrUpdateUserAsync(new EmployeeBioInfo { Pin = 1, Type = BiometricType.FingerVein, FilePath = "1.jpg" }));
+            Assert.Null(await service.AddOrUpdateUserAsync(new EmployeeIDCardInfo { Pin = 1, IDCardType = IDCardType.Passport, IDCard = "E12345678" }));
+            var noFinger = _host.Service<ZKT240AttendanceService>(new DeviceModel { Id = "ATT2400001", ProducerCode = "ZKT", Version = "2.4.0", SupportDataType = { DeviceSupportDataType.Employee } });
+            Assert.Equal(DeviceSupportDataType.Employee, (await noFinger.AddOrUpdateUserAsync(new EmployeePhotoInfo { Pin = 1, PhotoPath = "1.jpg" })).DataType);
         }
 
         [Fact]
