@@ -35,11 +35,11 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType mark = DeviceSupportDataType.RemoteControl;
 
-            // A device model that does not list RemoteControl gets no command. Callers then
-            // receive null itself rather than a task, so they must check for null before awaiting.
+            // A device model that does not list RemoteControl gets no command: a completed task
+            // holding null.
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "DEVICE";
@@ -74,7 +74,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "BlackList";
@@ -99,7 +99,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "WhiteList";
@@ -124,7 +124,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "FixedList";
@@ -153,7 +153,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "BlackList";
@@ -178,7 +178,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "WhiteList";
@@ -203,7 +203,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             if (!DeviceModel.SupportDataType.Contains(mark))
             {
-                return null;
+                return Task.FromResult<CommandItem>(null);
             }
 
             string scene = "FixedList";
@@ -289,13 +289,13 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             // When several plates are recognised, the one with the most letters is taken; on a
             // tie, the first of those is kept. If Plates is null or empty, plate is null and the
-            // switch below throws.
+            // vehicle is written with no license and colour 9.
             Plate plate = request.Plates?.OrderByDescending(item => item.LetterCount)?.FirstOrDefault();
 
             // Maps the device plate colour codes onto the stored colour scale, for example 20 to 5
             // and 255 to 3. Any code not listed becomes 9.
             int color = 9;
-            switch (plate.PlateColor)
+            switch (plate?.PlateColor)
             {
                 case 0:
                     color = 4;
@@ -320,7 +320,7 @@ namespace VelraTro.Security.Hardware.ZKT
             if (await _handle.WriteAsync(new VehicleItem
             {
                 Sn = sn,
-                License = plate.License,
+                License = plate?.License,
                 Color = color,
                 LiftType = 1,
                 LiftTime = request.Time,

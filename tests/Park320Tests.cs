@@ -53,6 +53,9 @@ namespace VelraTro.Security.Hardware.ZKT.Tests
 
             var vehicle = Assert.Single(_host.Written<VehicleItem>(), v => v.License == "LPR001");
             Assert.Equal((Sn, 5, new DateTime(2026, 12, 13, 8, 0, 0), "AQID"), (vehicle.Sn, vehicle.Color, vehicle.LiftTime, vehicle.VehicleHead));
+
+            Assert.Equal("OK:1\n", await _host.PostAsync($"/iclock/cdata?SN={Sn}&table=lpr_rtdata", "{\"Plates\":[],\"Time\":\"2026-12-13T09:00:00\"}"));
+            Assert.Contains(_host.Written<VehicleItem>(), v => v.License == null && v.Color == 9 && v.LiftTime == new DateTime(2026, 12, 13, 9, 0, 0));
         }
 
         [Fact]
@@ -95,10 +98,10 @@ namespace VelraTro.Security.Hardware.ZKT.Tests
             Assert.Equal(new[] { "DEVICE", "BlackList", "WhiteList", "FixedList", "BlackList", "WhiteList", "FixedList" }, items.Select(i => i.Table));
 
             var bare = _host.Service<ZKT320ParkService>(new DeviceModel { Id = Sn, ProducerCode = "ZKT", Version = "3.2.0" });
-            Assert.Null(bare.RemoteControlAsync(new DeviceAuth(), RemoteControlCommandType.OpenGate, "1"));
-            Assert.Null(bare.UpdateBlackListAsync(cars));
-            Assert.Null(bare.DeleteWhiteListAsync(deletes));
-            Assert.Null(bare.UpdateFixedListAsync(cars));
+            Assert.Null(await bare.RemoteControlAsync(new DeviceAuth(), RemoteControlCommandType.OpenGate, "1"));
+            Assert.Null(await bare.UpdateBlackListAsync(cars));
+            Assert.Null(await bare.DeleteWhiteListAsync(deletes));
+            Assert.Null(await bare.UpdateFixedListAsync(cars));
         }
 
         [Fact]
