@@ -609,14 +609,14 @@ namespace VelraTro.Security.Hardware.ZKT.Commands
         public Int64 CardNo { get; set; }
 
         /// <summary>
-        /// Card is computed lazily from CardNo and cached, so changing CardNo after the first read
-        /// does not change Card.
+        /// Card is computed lazily from CardNo and cached, and rebuilt once CardNo has changed.
         /// </summary>
         public String Card
         {
             get
             {
-                if (String.IsNullOrWhiteSpace(_card))
+                var card = _card;
+                if (String.IsNullOrWhiteSpace(card) || Helper.DecryptCard(ref card) != CardNo)
                 {
                     _card = Helper.EncryptCard(CardNo);
                 }

@@ -42,7 +42,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
         public long CardNo { get; set; }
 
         /// <summary>
-        /// Cached encrypted form of CardNo; once set, it is not rebuilt when CardNo changes later.
+        /// Cached encrypted form of CardNo; it is rebuilt when it no longer matches CardNo.
         /// </summary>
         private string _card = string.Empty;
 
@@ -51,10 +51,11 @@ namespace VelraTro.Security.Hardware.ZKT.Models
         /// </summary>
         public string Card
         {
-            // Lazily fills in the card from CardNo on the first read.
+            // Fills in the card from CardNo on the first read, and again once CardNo has changed.
             get
             {
-                if (string.IsNullOrWhiteSpace(this._card))
+                var card = this._card;
+                if (string.IsNullOrWhiteSpace(card) || Helper.DecryptCard(ref card) != this.CardNo)
                     this._card = Helper.EncryptCard(this.CardNo);
 
                 return this._card;
