@@ -16,11 +16,12 @@ namespace VelraTro.Security.Hardware.ZKT.ModelBinding
         /// <summary>
         /// Splits the buffer at the first zero byte into an action name and a payload, then tries
         /// to Base64-decode the payload; on decode failure the raw bytes after the separator are
-        /// returned unchanged. If no zero byte exists, IndexOf gives -1 and GetString throws.
+        /// returned unchanged. If no zero byte exists, the whole buffer is the text, as in the base.
         /// </summary>
         public override (string, byte[]) ConvertStream(byte[] buffer, System.Text.Encoding encoding)
         {
             int index = Array.IndexOf(buffer, (byte)0);
+            if (index < 0) return base.ConvertStream(buffer, encoding);
             var action = encoding.GetString(buffer, 0, index);
             var bytes = buffer.Skip(index + 1).ToArray();
 
