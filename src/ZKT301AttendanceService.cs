@@ -40,7 +40,7 @@ namespace VelraTro.Security.Hardware.ZKT
             _cache = provider.GetRequiredService<Microsoft.Extensions.Caching.ICache>();
             _logger = loggerFactory.CreateLogger<ZKT301AttendanceService>();
 
-            ((IHandle<IDownstreamAttendanceService>)handle).DownstreamService = (IDownstreamAttendanceService)this;
+            handle.DownstreamService = this;
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType dataType = DeviceSupportDataType.Person;
             if (!DeviceModel.SupportDataType.Contains(dataType))
-            { return Task.FromResult((CommandItem)null); }
+            { return Task.FromResult<CommandItem>(null); }
 
             if (query.HasVal())
             {
@@ -221,7 +221,7 @@ namespace VelraTro.Security.Hardware.ZKT
                 }.ToCommandItem(DeviceModel, dataType, query.Pin, tableName, "查询设备上的员工信息", string.Empty, string.Empty);
                 return Task.FromResult(result);
             }
-            return Task.FromResult((CommandItem)null);
+            return Task.FromResult<CommandItem>(null);
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType dataType = DeviceSupportDataType.Person;
             if (!DeviceModel.SupportDataType.Contains(dataType))
-            { return Task.FromResult((CommandItem)null); }
+            { return Task.FromResult<CommandItem>(null); }
 
             if (range != null && range.Min.HasVal() && range.Max.HasVal())
             {
@@ -248,7 +248,7 @@ namespace VelraTro.Security.Hardware.ZKT
                 }.ToCommandItem(DeviceModel, dataType, 0L, tableName, "查询设备上的门禁记录", string.Empty, string.Empty);
                 return Task.FromResult(result);
             }
-            return Task.FromResult((CommandItem)null);
+            return Task.FromResult<CommandItem>(null);
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType dataType = DeviceSupportDataType.Person;
             if (!DeviceModel.SupportDataType.Contains(dataType))
-            { return Task.FromResult((CommandItem)null); }
+            { return Task.FromResult<CommandItem>(null); }
 
             string tableName = "user";
             CommandItem result = new Command<UserCommand>
@@ -457,7 +457,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType dataType = DeviceSupportDataType.Person;
             if (!DeviceModel.SupportDataType.Contains(dataType))
-            { return Task.FromResult((CommandItem)null); }
+            { return Task.FromResult<CommandItem>(null); }
 
             string tableName = "templatev10";
             EmployeeFingerPrint fingerPrint = item.FingerPrints.OrderByDescending(x => x.LastModifyTime).First();
@@ -485,7 +485,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType dataType = DeviceSupportDataType.Person;
             if (!DeviceModel.SupportDataType.Contains(dataType))
-            { return Task.FromResult((CommandItem)null); }
+            { return Task.FromResult<CommandItem>(null); }
 
             string tableName = "BIOPHOTO";
             long pin = item.EmployeePin.ToLong();
@@ -521,7 +521,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             DeviceSupportDataType dataType = DeviceSupportDataType.Person;
             if (!DeviceModel.SupportDataType.Contains(dataType))
-            { return Task.FromResult((CommandItem)null); }
+            { return Task.FromResult<CommandItem>(null); }
 
             CommandItem result = new Command<QueryCommand>
             {

@@ -162,7 +162,7 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
         {
             return ExecuteAsync(sn, new Func<HardwareServiceBase, Task<object>>((service) =>
             {
-                return (Task<object>)service.ExecuteAsync(dataType, cancellationToken);
+                return service.ExecuteAsync(dataType, cancellationToken);
             }), cancellationToken);
         }
 

@@ -74,7 +74,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
                 sb.AppendFormat($"{nameof(TimeoutSec)}={TimeoutSec}\n");
 
             // Trim removes the trailing newline.
-            return (sb as object)?.ToString()?.Trim();
+            return sb.ToString().Trim();
         }
 
     }

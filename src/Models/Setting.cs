@@ -123,7 +123,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
 
             sb.AppendFormat($"ATTPHOTOBase64={AttPhotoBase64}\n");
 
-            return (sb as object)?.ToString()?.Trim();
+            return sb.ToString().Trim();
         }
     }
 }

@@ -52,7 +52,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
             if (TimeoutSec > 0)
                 sb.AppendFormat($"{nameof(TimeoutSec)}={TimeoutSec}\n");
 
-            return (sb as object)?.ToString()?.Trim();
+            return sb.ToString().Trim();
         }
 
     }

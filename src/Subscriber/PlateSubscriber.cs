@@ -42,7 +42,7 @@ namespace VelraTro.Security.Hardware.ZKT.Subscriber
                 Sn = request.AlarmInfoPlate.SerialNo,
                 License = request.AlarmInfoPlate.Result.PlateResult.License,
                 Color = request.AlarmInfoPlate.Result.PlateResult.ColorType > 0 && request.AlarmInfoPlate.Result.PlateResult.ColorType < 6 ? request.AlarmInfoPlate.Result.PlateResult.ColorType : 9,
-                LiftTime = (request.HasVal() && request.AlarmInfoPlate.HasVal() && request.AlarmInfoPlate.Result.HasVal() && request.AlarmInfoPlate.Result.PlateResult.HasVal() && request.AlarmInfoPlate.Result.PlateResult.TimeStamp.HasVal() && request.AlarmInfoPlate.Result.PlateResult.TimeStamp.TimeValue.HasVal()) ? (DateTime)request.AlarmInfoPlate.Result.PlateResult.TimeStamp.TimeValue : DateTime.Now,
+                LiftTime = (request.HasVal() && request.AlarmInfoPlate.HasVal() && request.AlarmInfoPlate.Result.HasVal() && request.AlarmInfoPlate.Result.PlateResult.HasVal() && request.AlarmInfoPlate.Result.PlateResult.TimeStamp.HasVal() && request.AlarmInfoPlate.Result.PlateResult.TimeStamp.TimeValue.HasVal()) ? request.AlarmInfoPlate.Result.PlateResult.TimeStamp.TimeValue : DateTime.Now,
                 LiftType = 1,
                 VehicleBodyName = request.AlarmInfoPlate.Result.PlateResult.ImageFile,
                 VehicleHeadName = request.AlarmInfoPlate.Result.PlateResult.ImageFragmentFile,
