@@ -64,8 +64,7 @@ namespace VelraTro.Security.Hardware.ZKT
                 }
                 else
                 {
-                    var res = await base.ExecuteAsync(dataType, cancellationToken);
-                    return res;
+                    return await base.ExecuteAsync(dataType, cancellationToken);
                 }
             }
             catch (Exception ex)

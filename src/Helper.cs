@@ -91,7 +91,7 @@ namespace VelraTro.Security.Hardware.ZKT
         /// </summary>
         internal static long GetTime(this DateTime dateTime)
         {
-            return (((((((dateTime.Year - 2000) * 12) * 31) + ((dateTime.Month - 1) * 31)) + dateTime.Day) - 1) * 86400) + ((dateTime.Hour * 60 + dateTime.Minute) * 60) + dateTime.Second;
+            return ((dateTime.Year - 2000) * 12 * 31 + (dateTime.Month - 1) * 31 + dateTime.Day - 1) * 86400 + (dateTime.Hour * 60 + dateTime.Minute) * 60 + dateTime.Second;
         }
         /// <summary>
         /// Inverse of GetTime, so 86401 gives 2000-01-02 00:00:01. A value whose day does not exist

@@ -60,7 +60,6 @@ namespace VelraTro.Security.Hardware.ZKT
                             {
                                 list ??= Activator.CreateInstance(type);
                                 ((IList)list).Add(obj);
-                                obj = null;
                             }
                         }
                         else
@@ -71,7 +70,6 @@ namespace VelraTro.Security.Hardware.ZKT
                             {
                                 list ??= Activator.CreateInstance(type);
                                 ((IList)list).Add(obj);
-                                obj = null;
                             }
                         }
                     }

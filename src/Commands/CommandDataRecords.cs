@@ -126,7 +126,7 @@ namespace VelraTro.Security.Hardware.ZKT.Commands
             }
             else
             {
-                list.Add(String.Format(KEY_VALUE_FORMAT, "fielddesc", (FieldDesc)));
+                list.Add(String.Format(KEY_VALUE_FORMAT, "fielddesc", FieldDesc));
             }
             // Filter pairs are joined by tabs inside the single filter value, for example
             // {"Pin":5, "Type":1} gives "filter=Pin=5\tType=1"; with no filters the value is "*".
@@ -292,8 +292,6 @@ namespace VelraTro.Security.Hardware.ZKT.Commands
 
         [Column("EndTime", Order = 5)]
         public Int64 EndTime { get; set; }
-
-        private String _card = String.Empty;
     }
 
 

@@ -74,7 +74,7 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
                     }
                     // QUERYDATA for any table other than transaction is acknowledged without
                     // reaching a device service.
-                    return await Task.FromResult(Content("OK"));
+                    return Content("OK");
 
                 // 关于自动注册设备
                 // http://{ip}:8001/iclock/registry.aspx?pushver=3.1.5-B20200425&deviceType=att&PushOptionsFlag=1&language=69&pushcommkey=ffffffff&ExtendFormat=1&encrypt=0&SN={SN}
@@ -82,7 +82,7 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
                     return await ExecuteAsync("Registry", sn, cancellationToken);
 
                 default:
-                    return await Task.FromResult(Content("OK"));
+                    return Content("OK");
             }
 
             // Only CDATA reaches here. OperLog, AttLog and UserInfo are compared without case, but
@@ -105,7 +105,7 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
             else if (table.Equals("Options", StringComparison.OrdinalIgnoreCase))
             {
                 // 这个是设备的配置的请求 一般开机会请求 有时会定期请求
-                return await Task.FromResult(Content("OK"));
+                return Content("OK");
             }
             // 车辆识别
             else if (table.Equals("lpr_rtdata"))
@@ -122,7 +122,7 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
             else
             {
                 // 未知请求 返回 OK
-                return await Task.FromResult(Content("OK"));
+                return Content("OK");
             }
         }
 
