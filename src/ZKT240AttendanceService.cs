@@ -412,14 +412,14 @@ namespace VelraTro.Security.Hardware.ZKT
             // "20200101083000-1001.jpg" gives ["20200101083000", "1001"]. The first part is the
             // capture time and the second is the employee pin, and a name with fewer than two
             // parts is ignored and returns 0.
-            var pin = Path.GetFileNameWithoutExtension(photo.Pin).Split('-', StringSplitOptions.RemoveEmptyEntries);
-            if (pin.Length > 1)
+            var parts = Path.GetFileNameWithoutExtension(photo.Pin).Split('-', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length > 1)
             {
                 var provider = new CultureInfo("zh-CN", true);
 
-                if (DateTime.TryParseExact(pin[0], "yyyyMMddHHmmss", provider, DateTimeStyles.None, out DateTime time))
+                if (DateTime.TryParseExact(parts[0], "yyyyMMddHHmmss", provider, DateTimeStyles.None, out DateTime time))
                 {
-                    var employeePin = pin[1];
+                    var employeePin = parts[1];
                     // Times at or before SqlDateTime.MinValue are rejected because they fall
                     // outside the SQL datetime range, and a blank pin is rejected too.
                     if (time > SqlDateTime.MinValue.Value && employeePin.HasVal())
@@ -494,8 +494,8 @@ namespace VelraTro.Security.Hardware.ZKT
         /// Fingerprints are acknowledged by count without being stored. The same applies to the
         /// upload handlers below.
         /// </summary>
-        public Task<int> FingerprintAsync(string sn, string stamp, List<Fingerprint> users, CancellationToken cancellationToken = default) { return Task.FromResult(users.Count()); }
-        public Task<int> FaceInfoAsync(string sn, string stamp, List<Face> users, CancellationToken cancellationToken = default) { return Task.FromResult(users.Count()); }
+        public Task<int> FingerprintAsync(string sn, string stamp, List<Fingerprint> fingerprints, CancellationToken cancellationToken = default) { return Task.FromResult(fingerprints.Count()); }
+        public Task<int> FaceInfoAsync(string sn, string stamp, List<Face> faces, CancellationToken cancellationToken = default) { return Task.FromResult(faces.Count()); }
         public Task<int> FingerVeinAsync(string sn, string stamp, List<FingerVein> infos, CancellationToken cancellationToken = default) { return Task.FromResult(infos.Count()); }
         public Task<int> UserPicInfoAsync(string sn, string stamp, List<UserPic> pics, CancellationToken cancellationToken = default) { return Task.FromResult(pics.Count()); }
         public Task<int> BioPhotoAsync(string sn, string stamp, List<BioPhoto> infos, CancellationToken cancellationToken = default) { return Task.FromResult(infos.Count()); }

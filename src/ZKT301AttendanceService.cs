@@ -543,7 +543,7 @@ namespace VelraTro.Security.Hardware.ZKT
         {
             return _regex.Replace(command, new MatchEvaluator(m =>
             {
-                long cmd_id = m.Groups["id"].Value.ToLong();
+                long commandId = m.Groups["id"].Value.ToLong();
                 int id = RandomUtil.GetRandomNum(9).ToInt();
                 string key = $"ZKT301CmdId_{sn}_{id}";
                 // Retries until the key is unused so two in-flight commands on one device never
@@ -553,7 +553,7 @@ namespace VelraTro.Security.Hardware.ZKT
                     id = RandomUtil.GetRandomNum(9).ToInt();
                     key = $"ZKT301CmdId_{sn}_{id}";
                 }
-                _cache.Store(key, cmd_id);
+                _cache.Store(key, commandId);
                 return $"C:{id}:";
             }));
         }

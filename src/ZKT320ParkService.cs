@@ -33,11 +33,11 @@ namespace VelraTro.Security.Hardware.ZKT
         /// </summary>
         public override Task<CommandItem> RemoteControlAsync<TData>(DeviceAuth auth, RemoteControlCommandType type, TData data, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.RemoteControl;
+            DeviceSupportDataType dataType = DeviceSupportDataType.RemoteControl;
 
             // A device model that does not list RemoteControl gets no command: a completed task
             // holding null.
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -57,7 +57,7 @@ namespace VelraTro.Security.Hardware.ZKT
 
             // The third argument is 0 in every builder in this class. The Chinese text is the log
             // description stored with the command.
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发远程控制命令", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发远程控制命令", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }
@@ -70,9 +70,9 @@ namespace VelraTro.Security.Hardware.ZKT
         /// </summary>
         public override Task<CommandItem> UpdateBlackListAsync(IEnumerable<CarListItem> items, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.BlackList;
+            DeviceSupportDataType dataType = DeviceSupportDataType.BlackList;
 
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -88,16 +88,16 @@ namespace VelraTro.Security.Hardware.ZKT
                 },
             };
 
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发新增或更新车辆黑名单", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发新增或更新车辆黑名单", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }
 
         public override Task<CommandItem> UpdateWhiteListAsync(IEnumerable<CarListItem> items, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.WhiteList;
+            DeviceSupportDataType dataType = DeviceSupportDataType.WhiteList;
 
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -113,16 +113,16 @@ namespace VelraTro.Security.Hardware.ZKT
                 },
             };
 
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发新增或更新车辆白名单", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发新增或更新车辆白名单", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }
 
         public override Task<CommandItem> UpdateFixedListAsync(IEnumerable<CarListItem> items, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.FixedList;
+            DeviceSupportDataType dataType = DeviceSupportDataType.FixedList;
 
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -138,7 +138,7 @@ namespace VelraTro.Security.Hardware.ZKT
                 },
             };
 
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发新增或更新固定车名单", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发新增或更新固定车名单", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }
@@ -149,9 +149,9 @@ namespace VelraTro.Security.Hardware.ZKT
         /// </summary>
         public override Task<CommandItem> DeleteBlackListAsync(IEnumerable<CarDeleteItem> items, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.BlackList;
+            DeviceSupportDataType dataType = DeviceSupportDataType.BlackList;
 
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -167,16 +167,16 @@ namespace VelraTro.Security.Hardware.ZKT
                 },
             };
 
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发删除车辆黑名单", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发删除车辆黑名单", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }
 
         public override Task<CommandItem> DeleteWhiteListAsync(IEnumerable<CarDeleteItem> items, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.WhiteList;
+            DeviceSupportDataType dataType = DeviceSupportDataType.WhiteList;
 
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -192,16 +192,16 @@ namespace VelraTro.Security.Hardware.ZKT
                 },
             };
 
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发删除车辆白名单", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发删除车辆白名单", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }
 
         public override Task<CommandItem> DeleteFixedListAsync(IEnumerable<CarDeleteItem> items, CancellationToken cancellationToken = default)
         {
-            DeviceSupportDataType mark = DeviceSupportDataType.FixedList;
+            DeviceSupportDataType dataType = DeviceSupportDataType.FixedList;
 
-            if (!DeviceModel.SupportDataType.Contains(mark))
+            if (!DeviceModel.SupportDataType.Contains(dataType))
             {
                 return Task.FromResult<CommandItem>(null);
             }
@@ -217,7 +217,7 @@ namespace VelraTro.Security.Hardware.ZKT
                 },
             };
 
-            CommandItem command = model.ToCommandItem(DeviceModel, mark, 0, scene, "下发删除固定车名单", string.Empty, string.Empty);
+            CommandItem command = model.ToCommandItem(DeviceModel, dataType, 0, scene, "下发删除固定车名单", string.Empty, string.Empty);
 
             return Task.FromResult(command);
         }

@@ -122,7 +122,7 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
 
                 // The file is named by the MD5 of its content, so repeated uploads of the same
                 // image end up in one file that is written only once.
-                var filepath = Path.Combine("images", "vehicle", type, license, md5 + ".jpg");
+                var relativePath = Path.Combine("images", "vehicle", type, license, md5 + ".jpg");
                 // The trailing separator stops a sibling folder whose name starts with the same
                 // prefix from passing the StartsWith check.
                 var baseDirectory = Path.GetFullPath(Path.Combine(Environment.CurrentDirectory, "images", "vehicle", type));
@@ -130,26 +130,26 @@ namespace VelraTro.Security.Hardware.ZKT.Controllers
                 {
                     baseDirectory += Path.DirectorySeparatorChar;
                 }
-                var fullPath = Path.GetFullPath(Path.Combine(Environment.CurrentDirectory, filepath));
+                var fullPath = Path.GetFullPath(Path.Combine(Environment.CurrentDirectory, relativePath));
                 // A licence containing path parts such as ".." would resolve outside
                 // images/vehicle/{type} and is rejected.
                 if (!fullPath.StartsWith(baseDirectory, StringComparison.Ordinal))
                 {
                     throw new ArgumentException("车牌号码不是有效的目录名称", nameof(license));
                 }
-                var fileinfo = new FileInfo(fullPath);
-                if (!fileinfo.Exists)
+                var fileInfo = new FileInfo(fullPath);
+                if (!fileInfo.Exists)
                 {
-                    if (!fileinfo.Directory.Exists)
+                    if (!fileInfo.Directory.Exists)
                     {
-                        fileinfo.Directory.Create();
+                        fileInfo.Directory.Create();
                     }
-                    await System.IO.File.WriteAllBytesAsync(fileinfo.FullName, bytes, cancellationToken);
+                    await System.IO.File.WriteAllBytesAsync(fileInfo.FullName, bytes, cancellationToken);
                 }
 
                 // Returns the relative path, not the full path, so the value does not depend on
                 // the working directory.
-                filePath = filepath;
+                filePath = relativePath;
             }
             catch (Exception e)
             {

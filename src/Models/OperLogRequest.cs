@@ -51,7 +51,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
         /// </summary>
         public static async Task<OperLogRequest> GetOperLogRequestAsync(HttpContext httpContext, Encoding encoding)
         {
-            string reader;
+            string line;
             var idx = 0;
             try
             {
@@ -79,26 +79,26 @@ namespace VelraTro.Security.Hardware.ZKT.Models
                 if (stream.CanSeek)
                     stream.Seek(0, System.IO.SeekOrigin.Begin);
 
-                using var br = new System.IO.StreamReader(stream, encoding);
+                using var reader = new System.IO.StreamReader(stream, encoding);
 
                 PropertyInfo p = null;
 
                 StringBuilder sb = null;
 
-                while (null != (reader = await br.ReadLineAsync()))
+                while (null != (line = await reader.ReadLineAsync()))
                 {
                     p = null;
                     sb = null;
 
                     // A line without a space, or starting with one, has no key and is skipped.
-                    idx = reader.IndexOf(' ');
+                    idx = line.IndexOf(' ');
                     if (idx <= 0) 
                         continue;
 
-                    var key = reader.Substring(0, idx).Trim();
+                    var key = line.Substring(0, idx).Trim();
 
                     // Example: "USER PIN=1\tName=A" gives key "USER" and value "PIN=1\tName=A".
-                    reader = reader.Remove(0, idx + 1).Trim();
+                    line = line.Remove(0, idx + 1).Trim();
 
                     if (propertyDic.ContainsKey(key))
                         p = propertyDic[key];
@@ -129,7 +129,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
                     if (null == sb)
                         sb = new StringBuilder();
 
-                    sb.Append($"{reader}\n");
+                    sb.Append($"{line}\n");
 
                     if (dic.ContainsKey(key))
                         dic[key] = sb;
@@ -144,13 +144,13 @@ namespace VelraTro.Security.Hardware.ZKT.Models
 
                     OperLogRequest result = null;
 
-                    var rTemp = string.Empty;
+                    var text = string.Empty;
                     foreach (var item in dic)
                     {
-                        rTemp = item.Value?.ToString()?.Trim();
+                        text = item.Value?.ToString()?.Trim();
 
                         // Keys whose collected text is blank leave their property unset.
-                        if (string.IsNullOrWhiteSpace(rTemp)) 
+                        if (string.IsNullOrWhiteSpace(text)) 
                             continue;
 
                         // Every key in dic was added to propertyDic in the loop, so this indexer
@@ -164,7 +164,7 @@ namespace VelraTro.Security.Hardware.ZKT.Models
                         // null.
                         result ??= new OperLogRequest();
 
-                        p.SetValue(result, rTemp);
+                        p.SetValue(result, text);
                     }
 
                     return result;
