@@ -144,7 +144,7 @@ namespace VelraTro.Security.Hardware.ZKT.Commands
 
     /// <summary>
     /// Each TimeN value is an integer; Time1 defaults to 2359 and Time2 and Time3 default to 0,
-    /// which the base class leaves out of the text.
+    /// which the text still carries.
     /// </summary>
     [Table("timezone")]
     public class TimeZoneCommand : CommandDataRecordBase
